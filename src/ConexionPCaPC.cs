@@ -92,9 +92,9 @@ namespace Dragon {
         return;
       }
       if(principal.pcapc.ConectaPCaPC(servidor.Checked, ipremota.Text.Trim(), puerto.Text.Trim())) {
-        // Only the host copies its details, padded to five digits so the guest's fixed offsets in
-        // the Load handler line up.
-        if(servidor.Checked) Clipboard.SetText(string.Format("ServidorLocalDragon:{0:D5}:{1}", p, ipremota.Text.Trim()));
+        // Only the host copies its details, its own address and the port padded to five digits so
+        // the guest's fixed offsets in the Load handler line up.
+        if(servidor.Checked) Clipboard.SetText(string.Format("ServidorLocalDragon:{0:D5}:{1}", p, ipl));
         cancelado = false;
         principal.PCaPCConectando();
         // cancelado is cleared first so the FormClosing raised by disposal keeps pcapc.

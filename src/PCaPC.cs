@@ -219,15 +219,15 @@ namespace Dragon {
 		}
 
 		/// <summary>
-		/// Returns false and closes everything if the thread cannot be started. For the server, the
-		/// port is read after LanzaServidor has already started the listener thread, so that thread
-		/// sees the port value from the previous call.
+		/// Returns false and closes everything if the thread cannot be started. The port is set
+		/// before LanzaServidor or LanzaCliente starts the thread that reads it.
 		/// </summary>
 		public bool ConectaPCaPC(bool servidor, string ipremota, string puerto) {
 			try {
 				if (servidor) {
 					pcapcmodo = 0;
 					principal.pcapcrecibido = new StringBuilder();
+					this.puerto = ConvierteEnt32(puerto);
 					if (LanzaServidor() == -1) {
 						CierraPCaPC();
 						return (false);
@@ -235,13 +235,13 @@ namespace Dragon {
 					principal.pcpcapcservidor = servidor;
 					principal.pcpcapcremota = ipremota;
 					principal.pcpcapcpuerto = puerto;
-					this.puerto = ConvierteEnt32(puerto);
 				}
 				else {
 					pcapcmodo = 1;
 					// Lets the form repaint before the DNS lookup, which may block.
 					Application.DoEvents();
 					principal.pcapcrecibido = new StringBuilder();
+					this.puerto = ConvierteEnt32(puerto);
 					if (LanzaCliente(ipremota) == -1) {
 						CierraPCaPC();
 						return (false);
@@ -249,7 +249,6 @@ namespace Dragon {
 					principal.pcpcapcservidor = servidor;
 					principal.pcpcapcremota = ipremota;
 					principal.pcpcapcpuerto = puerto;
-					this.puerto = ConvierteEnt32(puerto);
 				}
 			}
 			catch (Exception e) {
@@ -1105,13 +1104,16 @@ namespace Dragon {
 					q = new object[] { codigo, s.Substring(L_CET) };
 					principal.Invoke(delerecibido, q);
 					break;
+				case CODFIN:
+					// The other side said goodbye: the link is closed on this side too.
+					CierraPCaPC();
+					break;
 			}
 		}
 
 		/// <summary>
-		/// Replaces each "$#dddd#$" with the digits of its 4-digit number written in decimal, so
-		/// leading zeros are lost: "$#0065#$" becomes "65". A "$#" not followed by that pattern is
-		/// copied as it is. A non-numeric field throws.
+		/// Replaces each "$#dddd#$" with the character of that decimal code: "$#0059#$" becomes
+		/// ";". A "$#" not followed by that pattern is copied as it is. A non-numeric field throws.
 		/// </summary>
 		private string ExpandeMensajes(string s) {
 			int ultPos = s.Length;
@@ -1124,7 +1126,7 @@ namespace Dragon {
 				if (ultPos > posIni + 7 && s[posIni + 6] == '#' && s[posIni + 7] == '$') {
 					exp.Append(s.Substring(desde, posIni - desde));
 					int caracter = Convert.ToInt32(s.Substring(posIni + 2, 4));
-					exp.Append(caracter);
+					exp.Append((char)caracter);
 					desde = posIni + 8;
 				}
 				else {
@@ -1158,13 +1160,14 @@ namespace Dragon {
 		}
 
 		/// <summary>
-		/// Returns the text body of the public lookup service as it is, or "NA" on any failure.
+		/// Returns the text body of the lookup service as it is, or "NA" on any failure. The
+		/// service is the appSettings key URL_DAMEIP of the configuration, else the public one.
 		/// </summary>
 		public string IpExterna() {
 			string pmasip = "NA";
 			WebClient wc = new WebClient();
 			try {
-				pmasip = Encoding.GetEncoding(1252).GetString(wc.DownloadData(URL_DAMEIP));
+				pmasip = Encoding.GetEncoding(1252).GetString(wc.DownloadData(System.Configuration.ConfigurationManager.AppSettings["URL_DAMEIP"] ?? URL_DAMEIP));
 			}
 			catch {
 				pmasip = "NA";

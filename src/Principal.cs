@@ -3,10 +3,605 @@ using System.IO;
 using System.IO.Compression;
 using System.IO.Ports;
 using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 
 namespace Dragon
 {
+    /// <summary>
+    /// Main window: holds the current game, the settings that the dialogs read and write, and the
+    /// PC-to-PC link. Every dialog of the program gets it as principal.
+    /// </summary>
+    public class Form1 : Form
+    {
+        /* Piezas: 0 y 1 escaques; 2 a 7 rey, dama, torre, alfil, caballo y peón blancos; 8 a 13 los negros; 16 y 17 dragones */
+        public ImageList piezas;
+        /* Código de pieza + 8 -> imagen de piezas */
+        public int[] indicepieza = { 8, 8, 9, 10, 17, 11, 12, 13, 0, 7, 6, 5, 16, 4, 3, 2, 2 };
+        public int piezacoronada;
+        public bool AVANZADO = false;
+
+        /* Configuración */
+        public string senda_favorita = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + Path.DirectorySeparatorChar;
+        public bool salvartrasemail = false;
+        public string mi_email = String.Empty;
+        public string mi_servidor = String.Empty;
+        public bool mi_ssl = true;
+        public int mi_puerto = 587;
+        public string mi_usuario = String.Empty;
+        public string mi_clave = String.Empty;
+        bool guardar_clave = false;
+
+        /* Resultados de los diálogos de correo */
+        public bool frmdatosemail_cancelar;
+        public string mi_comentario = String.Empty;
+        public bool mi_comentario_cancelar;
+
+        /* Etiquetas de la partida actual */
+        public string eti_guid, eti_event, eti_site, eti_white, eti_black, eti_white_email, eti_black_email, eti_fen;
+        public bool ult_fichero_salvado;
+
+        /* PC a PC */
+        public PCaPC pcapc = null;
+        public System.Text.StringBuilder pcapcrecibido = new System.Text.StringBuilder();
+        public bool pcpcapcservidor = false;
+        public string pcpcapcremota = String.Empty;
+        public string pcpcapcpuerto = String.Empty;
+
+        private MenuStrip menu;
+        private ToolStripMenuItem menupartida;
+        private ToolStripMenuItem nuevapartida;
+        private ToolStripMenuItem datospartida;
+        private ToolStripMenuItem coronarpeon;
+        private ToolStripMenuItem enviarcorreo;
+        private ToolStripMenuItem menuopciones;
+        private ToolStripMenuItem modoavanzado;
+        private ToolStripMenuItem preferencias;
+        private ToolStripMenuItem menupcapc;
+        private ToolStripMenuItem conectar;
+        private ToolStripMenuItem desconectar;
+        private ToolStripMenuItem ping;
+        private TextBox partida;
+        private Label estado;
+        private Label luz;
+        private ListBox registro;
+        private TextBox mensaje;
+        private Button enviar;
+
+        private System.ComponentModel.IContainer components = null;
+
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.Run(new Form1());
+        }
+
+        public Form1()
+        {
+            InitializeComponent();
+            // The art is missing: each image is a flat colour with nothing drawn on it.
+            Color[] colores = { Color.Beige, Color.Peru, Color.White, Color.Black, Color.Gray };
+            for (int i = 0; i < 18; i++)
+            {
+                Bitmap imagen = new Bitmap(48, 48);
+                using (Graphics g = Graphics.FromImage(imagen))
+                    g.Clear(colores[i < 2 ? i : i >= 16 ? i - 14 : i < 8 ? 2 : i < 14 ? 3 : 4]);
+                piezas.Images.Add(imagen);
+            }
+            LeeCFG();
+            modoavanzado.Checked = AVANZADO;
+            NuevaPartida();
+        }
+
+        /* ====================== Partida ====================== */
+
+        private void NuevaPartida()
+        {
+            eti_guid = Guid.NewGuid().ToString();
+            eti_event = eti_site = eti_white = eti_black = eti_white_email = eti_black_email = eti_fen = String.Empty;
+            MuestraPartida();
+        }
+
+        /* Texto PGN de la partida actual: sus etiquetas y el resultado */
+        public string TextoPGN()
+        {
+            string pgn = "[Event \"" + eti_event + "\"]\r\n[Site \"" + eti_site + "\"]\r\n[White \"" + eti_white + "\"]\r\n[Black \"" + eti_black + "\"]\r\n"
+                + "[WhiteEmail \"" + eti_white_email + "\"]\r\n[BlackEmail \"" + eti_black_email + "\"]\r\n[GUID \"" + eti_guid + "\"]\r\n";
+            if (eti_fen.Length > 0)
+                pgn += "[SetUp \"1\"]\r\n[FEN \"" + eti_fen + "\"]\r\n";
+            return pgn + "\r\n*\r\n";
+        }
+
+        private void MuestraPartida()
+        {
+            partida.Text = TextoPGN();
+        }
+
+        private void DatosPartida(bool con_posicion)
+        {
+            Form5 datos = new Form5 { principal = this, con_posicion = con_posicion };
+            datos.ShowDialog(this);
+            MuestraPartida();
+        }
+
+        private void Nuevapartida_Click(object sender, EventArgs e)
+        {
+            NuevaPartida();
+            DatosPartida(true);
+        }
+
+        private void Datospartida_Click(object sender, EventArgs e)
+        {
+            DatosPartida(false);
+        }
+
+        /// <summary>
+        /// FEN of a board indexed [column, row], row 0 being White's first rank. enroques: 1 K,
+        /// 2 Q, 4 k, 8 q. alpaso: 0 for none, else the square numbered file + rank * 8.
+        /// </summary>
+        public string CodificaFEN(int[,] tablero, int turno, int enroques, int alpaso, int numjug)
+        {
+            System.Text.StringBuilder fen = new System.Text.StringBuilder();
+            for (int fila = 7; fila >= 0; fila--)
+            {
+                int vacias = 0;
+                for (int columna = 0; columna < 8; columna++)
+                {
+                    int p = tablero[columna, fila];
+                    if (p == 0)
+                    {
+                        vacias++;
+                        continue;
+                    }
+                    if (vacias > 0) fen.Append(vacias);
+                    vacias = 0;
+                    char letra = " PNBDRQKK"[Math.Abs(p)];
+                    fen.Append(p > 0 ? letra : Char.ToLower(letra));
+                }
+                if (vacias > 0) fen.Append(vacias);
+                if (fila > 0) fen.Append('/');
+            }
+            fen.Append(turno == 0 ? " w " : " b ");
+            string enr = ((enroques & 1) != 0 ? "K" : "") + ((enroques & 2) != 0 ? "Q" : "") + ((enroques & 4) != 0 ? "k" : "") + ((enroques & 8) != 0 ? "q" : "");
+            fen.Append(enr.Length > 0 ? enr : "-");
+            fen.Append(alpaso == 0 ? " -" : " " + (char)('a' + alpaso % 8) + (alpaso / 8 + 1));
+            return fen.Append(" 0 ").Append(numjug).ToString();
+        }
+
+        public static bool EmailCorrecto(string direccion, string titulo)
+        {
+            if (System.Text.RegularExpressions.Regex.IsMatch(direccion, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                return true;
+            MessageBox.Show("La dirección de correo " + direccion + " no es correcta", titulo, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            return false;
+        }
+
+        private void Coronarpeon_Click(object sender, EventArgs e)
+        {
+            Form2 coronar = new Form2 { principal = this, turno = eti_fen.Contains(" b ") ? 1 : 0 };
+            coronar.Location = new Point(Left + (Width - coronar.Width) / 2, Top + (Height - coronar.Height) / 2);
+            coronar.ShowDialog(this);
+            string[] nombres = { "", "peón", "caballo", "alfil", "dragón", "torre", "dama" };
+            estado.Text = "Pieza coronada: " + nombres[Math.Abs(piezacoronada)] + (piezacoronada > 0 ? " (blancas)" : " (negras)");
+        }
+
+        /* ====================== Configuración ====================== */
+
+        private static string FicheroCFG()
+        {
+            return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Dragon"), "Dragon.cfg");
+        }
+
+        /// <summary>
+        /// Writes the configuration as name=value lines; the password only when clave is true.
+        /// </summary>
+        public void SalvaCFG(bool clave)
+        {
+            guardar_clave = clave;
+            Directory.CreateDirectory(Path.GetDirectoryName(FicheroCFG()));
+            File.WriteAllText(FicheroCFG(), "AVANZADO=" + AVANZADO + "\nsenda_favorita=" + senda_favorita + "\nsalvartrasemail=" + salvartrasemail
+                + "\nmi_email=" + mi_email + "\nmi_servidor=" + mi_servidor + "\nmi_ssl=" + mi_ssl + "\nmi_puerto=" + mi_puerto
+                + "\nmi_usuario=" + mi_usuario + (clave ? "\nmi_clave=" + mi_clave : "") + "\n");
+        }
+
+        private void LeeCFG()
+        {
+            if (!File.Exists(FicheroCFG()))
+                return;
+            foreach (string linea in File.ReadAllLines(FicheroCFG()))
+            {
+                int igual = linea.IndexOf('=');
+                if (igual < 0)
+                    continue;
+                string valor = linea.Substring(igual + 1);
+                switch (linea.Substring(0, igual))
+                {
+                    case "AVANZADO": AVANZADO = valor == "True"; break;
+                    case "senda_favorita": senda_favorita = valor; break;
+                    case "salvartrasemail": salvartrasemail = valor == "True"; break;
+                    case "mi_email": mi_email = valor; break;
+                    case "mi_servidor": mi_servidor = valor; break;
+                    case "mi_ssl": mi_ssl = valor == "True"; break;
+                    case "mi_puerto": int.TryParse(valor, out mi_puerto); break;
+                    case "mi_usuario": mi_usuario = valor; break;
+                    case "mi_clave": mi_clave = valor; guardar_clave = true; break;
+                }
+            }
+        }
+
+        /* Muestra Form3 con los valores actuales; modo 0 pide los datos para enviar un correo */
+        private void DatosCorreo(int modo)
+        {
+            Form3 datos = new Form3 { principal = this, modo = modo, s1 = salvartrasemail, s2 = mi_email, s3 = mi_servidor, s4 = mi_ssl, s5 = mi_puerto, s6 = mi_usuario, s7 = mi_clave };
+            datos.ShowDialog(this);
+        }
+
+        private void Preferencias_Click(object sender, EventArgs e)
+        {
+            DatosCorreo(1);
+        }
+
+        private void Modoavanzado_Click(object sender, EventArgs e)
+        {
+            AVANZADO = modoavanzado.Checked = !AVANZADO;
+            SalvaCFG(guardar_clave);
+        }
+
+        /* ====================== Correo ====================== */
+
+        private void Enviarcorreo_Click(object sender, EventArgs e)
+        {
+            if (eti_white_email.Length == 0 && eti_black_email.Length == 0)
+            {
+                MessageBox.Show("La partida no tiene el correo de ningún jugador", "Enviar por correo", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
+            DatosCorreo(0);
+            if (frmdatosemail_cancelar)
+                return;
+            new Form4 { principal = this }.ShowDialog(this);
+            if (mi_comentario_cancelar)
+                return;
+            try
+            {
+                using (System.Net.Mail.MailMessage correo = new System.Net.Mail.MailMessage())
+                using (System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(mi_servidor, mi_puerto))
+                {
+                    correo.From = new System.Net.Mail.MailAddress(mi_email);
+                    foreach (string direccion in new[] { eti_white_email, eti_black_email })
+                        if (direccion.Length > 0 && direccion != mi_email)
+                            correo.To.Add(direccion);
+                    correo.Subject = "Partida: " + eti_white + " - " + eti_black;
+                    correo.Body = mi_comentario + "\r\n\r\n" + TextoPGN();
+                    smtp.EnableSsl = mi_ssl;
+                    smtp.Credentials = new System.Net.NetworkCredential(mi_usuario, mi_clave);
+                    smtp.Send(correo);
+                }
+                estado.Text = "Partida enviada por correo";
+                if (salvartrasemail)
+                {
+                    File.WriteAllText(senda_favorita + eti_guid + ".pgn", TextoPGN());
+                    ult_fichero_salvado = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Enviar por correo", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
+
+        /* ====================== PC a PC ====================== */
+
+        private void Conectar_Click(object sender, EventArgs e)
+        {
+            pcapc = new PCaPC(this);
+            IPAddress ip = Array.Find(Dns.GetHostAddresses(Dns.GetHostName()), d => d.AddressFamily == AddressFamily.InterNetwork);
+            ConexionPCaPC conexion = new ConexionPCaPC { principal = this, ipl = ip == null ? String.Empty : ip.ToString(), vpuerto = pcpcapcpuerto, vservidor = pcpcapcservidor, vipremota = pcpcapcremota };
+            conexion.ShowDialog(this);
+        }
+
+        private void Desconectar_Click(object sender, EventArgs e)
+        {
+            if (pcapc != null) pcapc.CierraPCaPC();
+        }
+
+        private void Ping_Click(object sender, EventArgs e)
+        {
+            if (pcapc != null) pcapc.LanzaPing();
+        }
+
+        private void Enviar_Click(object sender, EventArgs e)
+        {
+            // ';' closes a frame, so it travels as its escape.
+            if (pcapc != null) pcapc.EnviaPCaPC(PCaPC.sCODTXT + mensaje.Text.Replace(";", "$#0059#$"));
+            mensaje.Text = String.Empty;
+        }
+
+        public void PCaPCConectando()
+        {
+            estado.Text = "Esperando al otro PC";
+            conectar.Enabled = false;
+            desconectar.Enabled = true;
+        }
+
+        public void PCaPCConectado()
+        {
+            estado.Text = "Conectado con el otro PC";
+            ping.Enabled = mensaje.Enabled = enviar.Enabled = true;
+        }
+
+        public void PCaPCDesConectado()
+        {
+            estado.Text = "Sin conexión PC a PC";
+            luz.BackColor = Color.Gray;
+            ping.Enabled = mensaje.Enabled = enviar.Enabled = desconectar.Enabled = false;
+            conectar.Enabled = true;
+            pcapc = null;
+        }
+
+        public void PCaPCLuzIncierto()
+        {
+            luz.BackColor = Color.Yellow;
+        }
+
+        public void PCaPCLuzConectado()
+        {
+            luz.BackColor = Color.LimeGreen;
+        }
+
+        public void PCaPCMensajeRecibido(int codigo, string texto)
+        {
+            if (codigo == PCaPC.CODTXT)
+                registro.Items.Add("Recibido: " + texto);
+            else if (codigo == PCaPC.CODPINGRCV)
+                registro.Items.Add("Ping: " + texto + " ms");
+            else
+                registro.Items.Add("Mensaje " + codigo + ": " + texto);
+            registro.TopIndex = registro.Items.Count - 1;
+        }
+
+        /* aviso: un aviso de desconexión; sonido: 0 sondeo sin respuesta, 1 conexión */
+        public void Suena(bool aviso, int sonido)
+        {
+            (aviso ? System.Media.SystemSounds.Exclamation : sonido == 0 ? System.Media.SystemSounds.Beep : System.Media.SystemSounds.Asterisk).Play();
+        }
+
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // The link's threads are foreground threads: they must end for the process to end.
+            if (pcapc != null) pcapc.CierraPCaPC();
+        }
+
+        /// <summary>
+        /// Limpiar los recursos que se estén usando.
+        /// </summary>
+        /// <param name="disposing">true si los recursos administrados se deben eliminar; false en caso contrario, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        // Required method for Designer support - do not modify
+        // the contents of this method with the code editor.
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.piezas = new System.Windows.Forms.ImageList(this.components);
+            this.menu = new System.Windows.Forms.MenuStrip();
+            this.menupartida = new System.Windows.Forms.ToolStripMenuItem();
+            this.nuevapartida = new System.Windows.Forms.ToolStripMenuItem();
+            this.datospartida = new System.Windows.Forms.ToolStripMenuItem();
+            this.coronarpeon = new System.Windows.Forms.ToolStripMenuItem();
+            this.enviarcorreo = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuopciones = new System.Windows.Forms.ToolStripMenuItem();
+            this.modoavanzado = new System.Windows.Forms.ToolStripMenuItem();
+            this.preferencias = new System.Windows.Forms.ToolStripMenuItem();
+            this.menupcapc = new System.Windows.Forms.ToolStripMenuItem();
+            this.conectar = new System.Windows.Forms.ToolStripMenuItem();
+            this.desconectar = new System.Windows.Forms.ToolStripMenuItem();
+            this.ping = new System.Windows.Forms.ToolStripMenuItem();
+            this.partida = new System.Windows.Forms.TextBox();
+            this.estado = new System.Windows.Forms.Label();
+            this.luz = new System.Windows.Forms.Label();
+            this.registro = new System.Windows.Forms.ListBox();
+            this.mensaje = new System.Windows.Forms.TextBox();
+            this.enviar = new System.Windows.Forms.Button();
+            this.menu.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // piezas
+            // 
+            this.piezas.ColorDepth = System.Windows.Forms.ColorDepth.Depth24Bit;
+            this.piezas.ImageSize = new System.Drawing.Size(48, 48);
+            // 
+            // menu
+            // 
+            this.menu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.menupartida,
+            this.menuopciones,
+            this.menupcapc});
+            this.menu.Location = new System.Drawing.Point(0, 0);
+            this.menu.Name = "menu";
+            this.menu.Size = new System.Drawing.Size(640, 24);
+            this.menu.TabIndex = 0;
+            // 
+            // menupartida
+            // 
+            this.menupartida.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.nuevapartida,
+            this.datospartida,
+            this.coronarpeon,
+            this.enviarcorreo});
+            this.menupartida.Name = "menupartida";
+            this.menupartida.Text = "Partida";
+            // 
+            // nuevapartida
+            // 
+            this.nuevapartida.Name = "nuevapartida";
+            this.nuevapartida.Text = "Nueva partida";
+            this.nuevapartida.Click += new System.EventHandler(this.Nuevapartida_Click);
+            // 
+            // datospartida
+            // 
+            this.datospartida.Name = "datospartida";
+            this.datospartida.Text = "Datos de la partida";
+            this.datospartida.Click += new System.EventHandler(this.Datospartida_Click);
+            // 
+            // coronarpeon
+            // 
+            this.coronarpeon.Name = "coronarpeon";
+            this.coronarpeon.Text = "Coronar peón";
+            this.coronarpeon.Click += new System.EventHandler(this.Coronarpeon_Click);
+            // 
+            // enviarcorreo
+            // 
+            this.enviarcorreo.Name = "enviarcorreo";
+            this.enviarcorreo.Text = "Enviar por correo";
+            this.enviarcorreo.Click += new System.EventHandler(this.Enviarcorreo_Click);
+            // 
+            // menuopciones
+            // 
+            this.menuopciones.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.modoavanzado,
+            this.preferencias});
+            this.menuopciones.Name = "menuopciones";
+            this.menuopciones.Text = "Opciones";
+            // 
+            // modoavanzado
+            // 
+            this.modoavanzado.Name = "modoavanzado";
+            this.modoavanzado.Text = "Modo avanzado";
+            this.modoavanzado.Click += new System.EventHandler(this.Modoavanzado_Click);
+            // 
+            // preferencias
+            // 
+            this.preferencias.Name = "preferencias";
+            this.preferencias.Text = "Preferencias";
+            this.preferencias.Click += new System.EventHandler(this.Preferencias_Click);
+            // 
+            // menupcapc
+            // 
+            this.menupcapc.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.conectar,
+            this.desconectar,
+            this.ping});
+            this.menupcapc.Name = "menupcapc";
+            this.menupcapc.Text = "PC a PC";
+            // 
+            // conectar
+            // 
+            this.conectar.Name = "conectar";
+            this.conectar.Text = "Conectar";
+            this.conectar.Click += new System.EventHandler(this.Conectar_Click);
+            // 
+            // desconectar
+            // 
+            this.desconectar.Enabled = false;
+            this.desconectar.Name = "desconectar";
+            this.desconectar.Text = "Desconectar";
+            this.desconectar.Click += new System.EventHandler(this.Desconectar_Click);
+            // 
+            // ping
+            // 
+            this.ping.Enabled = false;
+            this.ping.Name = "ping";
+            this.ping.Text = "Ping";
+            this.ping.Click += new System.EventHandler(this.Ping_Click);
+            // 
+            // partida
+            // 
+            this.partida.Font = new System.Drawing.Font("Courier New", 9F);
+            this.partida.Location = new System.Drawing.Point(12, 36);
+            this.partida.Multiline = true;
+            this.partida.Name = "partida";
+            this.partida.ReadOnly = true;
+            this.partida.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+            this.partida.Size = new System.Drawing.Size(616, 200);
+            this.partida.TabIndex = 1;
+            this.partida.TabStop = false;
+            // 
+            // estado
+            // 
+            this.estado.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+            this.estado.Location = new System.Drawing.Point(12, 245);
+            this.estado.Name = "estado";
+            this.estado.Size = new System.Drawing.Size(584, 22);
+            this.estado.TabIndex = 2;
+            // 
+            // luz
+            // 
+            this.luz.BackColor = System.Drawing.Color.Gray;
+            this.luz.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.luz.Location = new System.Drawing.Point(606, 245);
+            this.luz.Name = "luz";
+            this.luz.Size = new System.Drawing.Size(22, 22);
+            this.luz.TabIndex = 3;
+            // 
+            // registro
+            // 
+            this.registro.Location = new System.Drawing.Point(12, 276);
+            this.registro.Name = "registro";
+            this.registro.Size = new System.Drawing.Size(616, 108);
+            this.registro.TabIndex = 4;
+            // 
+            // mensaje
+            // 
+            this.mensaje.Enabled = false;
+            this.mensaje.Location = new System.Drawing.Point(12, 392);
+            this.mensaje.Name = "mensaje";
+            this.mensaje.Size = new System.Drawing.Size(520, 22);
+            this.mensaje.TabIndex = 5;
+            // 
+            // enviar
+            // 
+            this.enviar.Enabled = false;
+            this.enviar.Location = new System.Drawing.Point(540, 390);
+            this.enviar.Name = "enviar";
+            this.enviar.Size = new System.Drawing.Size(88, 26);
+            this.enviar.TabIndex = 6;
+            this.enviar.Text = "Enviar";
+            this.enviar.UseVisualStyleBackColor = true;
+            this.enviar.Click += new System.EventHandler(this.Enviar_Click);
+            // 
+            // Form1
+            // 
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
+            this.ClientSize = new System.Drawing.Size(640, 426);
+            this.Controls.Add(this.enviar);
+            this.Controls.Add(this.mensaje);
+            this.Controls.Add(this.registro);
+            this.Controls.Add(this.luz);
+            this.Controls.Add(this.estado);
+            this.Controls.Add(this.partida);
+            this.Controls.Add(this.menu);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.MainMenuStrip = this.menu;
+            this.MaximizeBox = false;
+            this.Name = "Form1";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Dragón";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.menu.ResumeLayout(false);
+            this.menu.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+
+
+
+
+
+
+
+
+
     /// <summary>
     /// Lets the player pick the piece a pawn promotes to. The caller must set principal and turno
     /// before the form loads.
