@@ -97,6 +97,14 @@ namespace Dragon
 
         /* ====================== Partida ====================== */
 
+        /* Muestra un diálogo modal */
+        private void Dialogo(Form dialogo)
+        {
+            dialogo.ShowDialog(this);
+            // Under Mono, a dialog that closes itself with Dispose leaves its owner disabled.
+            Enabled = true;
+        }
+
         private void NuevaPartida()
         {
             eti_guid = Guid.NewGuid().ToString();
@@ -122,7 +130,7 @@ namespace Dragon
         private void DatosPartida(bool con_posicion)
         {
             Form5 datos = new Form5 { principal = this, con_posicion = con_posicion };
-            datos.ShowDialog(this);
+            Dialogo(datos);
             MuestraPartida();
         }
 
@@ -182,7 +190,7 @@ namespace Dragon
         {
             Form2 coronar = new Form2 { principal = this, turno = eti_fen.Contains(" b ") ? 1 : 0 };
             coronar.Location = new Point(Left + (Width - coronar.Width) / 2, Top + (Height - coronar.Height) / 2);
-            coronar.ShowDialog(this);
+            Dialogo(coronar);
             string[] nombres = { "", "peón", "caballo", "alfil", "dragón", "torre", "dama" };
             estado.Text = "Pieza coronada: " + nombres[Math.Abs(piezacoronada)] + (piezacoronada > 0 ? " (blancas)" : " (negras)");
         }
@@ -235,7 +243,7 @@ namespace Dragon
         private void DatosCorreo(int modo)
         {
             Form3 datos = new Form3 { principal = this, modo = modo, s1 = salvartrasemail, s2 = mi_email, s3 = mi_servidor, s4 = mi_ssl, s5 = mi_puerto, s6 = mi_usuario, s7 = mi_clave };
-            datos.ShowDialog(this);
+            Dialogo(datos);
         }
 
         private void Preferencias_Click(object sender, EventArgs e)
@@ -261,7 +269,7 @@ namespace Dragon
             DatosCorreo(0);
             if (frmdatosemail_cancelar)
                 return;
-            new Form4 { principal = this }.ShowDialog(this);
+            Dialogo(new Form4 { principal = this });
             if (mi_comentario_cancelar)
                 return;
             try
@@ -299,7 +307,7 @@ namespace Dragon
             pcapc = new PCaPC(this);
             IPAddress ip = Array.Find(Dns.GetHostAddresses(Dns.GetHostName()), d => d.AddressFamily == AddressFamily.InterNetwork);
             ConexionPCaPC conexion = new ConexionPCaPC { principal = this, ipl = ip == null ? String.Empty : ip.ToString(), vpuerto = pcpcapcpuerto, vservidor = pcpcapcservidor, vipremota = pcpcapcremota };
-            conexion.ShowDialog(this);
+            Dialogo(conexion);
         }
 
         private void Desconectar_Click(object sender, EventArgs e)

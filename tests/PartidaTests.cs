@@ -43,6 +43,7 @@ namespace Dragon.Tests
                 Assert.True(principal.AVANZADO);
                 using (Guion guion = new Guion().Con<Form5>(f => { Texto(f, "blancas", "Ana"); Pulsa(f, "ok"); }))
                     Pulsa(principal, "nuevapartida");
+                Assert.True(principal.Enabled, "la ventana principal vuelve a estar activa");
                 Assert.NotEqual(guid, principal.eti_guid);
                 Assert.Equal("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1", principal.eti_fen);
                 string pgn = Campo<TextBox>(principal, "partida").Text;
