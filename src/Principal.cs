@@ -81,13 +81,13 @@ namespace Dragon
         public Form1()
         {
             InitializeComponent();
-            // The art is missing: each image is a flat colour with nothing drawn on it.
-            Color[] colores = { Color.Beige, Color.Peru, Color.White, Color.Black, Color.Gray };
+            // The art is missing: each image is a flat colour with nothing drawn on it. 0 and 1
+            // are the squares, 2 to 7 and 16 White's pieces, 8 to 13 and 17 Black's; 14 and 15 unused.
             for (int i = 0; i < 18; i++)
             {
                 Bitmap imagen = new Bitmap(48, 48);
                 using (Graphics g = Graphics.FromImage(imagen))
-                    g.Clear(colores[i < 2 ? i : i >= 16 ? i - 14 : i < 8 ? 2 : i < 14 ? 3 : 4]);
+                    g.Clear(i == 0 ? Color.Beige : i == 1 ? Color.Peru : (i < 8 || i == 16) ? Color.White : (i < 14 || i == 17) ? Color.Black : Color.Gray);
                 piezas.Images.Add(imagen);
             }
             LeeCFG();
