@@ -335,7 +335,8 @@ namespace Dragon
                 arrastrando = false;
                 mesa.Cursor = Cursors.Hand;
 
-                if ((columna >= 0 && columna < 8) && (fila >= 0 && fila < 8))
+                // A pointer left of or above the board divides to column 0 or row 7, so its sign is checked.
+                if (ratonx >= 0 && ratony >= 0 && (columna >= 0 && columna < 8) && (fila >= 0 && fila < 8))
                 {
                     tab_cua[columna, fila] = piezaseleccionada;
                 }
@@ -425,6 +426,7 @@ namespace Dragon
             xa = ratonx - medio_escaque;
             ya = ratony - medio_escaque;
             g.DrawImage(principal.piezas.Images[principal.indicepieza[piezaseleccionada + 8]], xa, ya, dim_escaque, dim_escaque);
+            g.Dispose();
         }
 
         /* Fila de una casilla */

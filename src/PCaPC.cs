@@ -273,6 +273,8 @@ namespace Dragon {
 				return (-1);
 			}
 			else {
+				// Cleared before the listener thread starts, so a CierraPCaPC at any later point stops it.
+				finHiloServidorConexiones = false;
 				hiloServidorConexiones = new Thread(new ThreadStart(IniciaServidorDeConexiones));
 				hiloServidorConexiones.Start();
 				return (0);
@@ -281,7 +283,6 @@ namespace Dragon {
 
 		// Si puede crear el servidor, esperará indefinidamente una conexión entrante
 		private void IniciaServidorDeConexiones() {
-			finHiloServidorConexiones = true;
 			if (esperaConexionesEntrantes != null)
 				esperaConexionesEntrantes.Stop();
 			CancelaPing();
@@ -297,10 +298,15 @@ namespace Dragon {
 			if (hiloCliente != null)
 				hiloCliente.Join(FRECSONDEOTCPX2);
 			esperaConexionesEntrantes = new TcpListener(dirIP_PCaPC, puerto);
-			esperaConexionesEntrantes.Start();
-			// The flag is cleared only after Start. A CierraPCaPC that runs before this point is
-			// overwritten.
-			finHiloServidorConexiones = false;
+			try {
+				esperaConexionesEntrantes.Start();
+			}
+			catch (SocketException se) {
+				object[] p = { se.Message, "Servidor PC a PC" };
+				principal.Invoke(deleerror, p);
+				CierraPCaPC();
+				return;
+			}
 			while (!finHiloServidorConexiones) {
 				try {
 					// AcceptSocket blocks. Stopping the listener from CierraPCaPC makes it throw
@@ -344,7 +350,7 @@ namespace Dragon {
 						}
 						// The remote end point is read here but not used.
 						IPEndPoint infoRemota = (IPEndPoint)conexionEntrante.RemoteEndPoint;
-						flujoConexionServidor = new NetworkStream(conexionEntrante);
+						flujoConexionServidor = new NetworkStream(conexionEntrante, true);
 						finHiloServidor = false;
 						// ya se ha conectado
 						pcapcconectado = true;
@@ -530,9 +536,11 @@ namespace Dragon {
 				principal.Invoke(deleaccltepcapc);                   // avisamos al formulario
 			}
 			catch (Exception e) {
-				if (pcapcconectado) {
+				// A connection that fails is shown too, unless CierraPCaPC has closed the link first.
+				if (pcapcconectado || !finHiloCliente) {
 					pcapcconectado = false;
 					MessageBox.Show(e.Message, "PC a PC", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					CierraPCaPC();
 				}
 			}
 		}

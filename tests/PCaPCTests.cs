@@ -74,6 +74,41 @@ namespace Dragon.Tests
         }
 
         [Fact]
+        public void ConexionFallidaSeAvisaYVuelveASinConexion()
+        {
+            Ejecuta(() =>
+            {
+                SoloBucleLocal();
+                // The host's port is taken on this machine's address; nothing listens on the guest's.
+                TcpListener ocupado = new TcpListener(IPAddress.Loopback, 0), libre = new TcpListener(IPAddress.Loopback, 0);
+                ocupado.Start();
+                libre.Start();
+                string puerto = ((IPEndPoint)ocupado.LocalEndpoint).Port.ToString(), cerrado = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
+                libre.Stop();
+                Form1 principal = new Form1();
+                principal.Show();
+                foreach (bool servidor in new[] { true, false })
+                {
+                    using (Guion guion = new Guion().Con<ConexionPCaPC>(c =>
+                    {
+                        Campo<RadioButton>(c, servidor ? "servidor" : "cliente").Checked = true;
+                        Texto(c, "ipremota", "127.0.0.1");
+                        Texto(c, "puerto", servidor ? puerto : cerrado);
+                        Pulsa(c, "ok");
+                    }))
+                    {
+                        Pulsa(principal, "conectar");
+                        Espera(() => principal.pcapc == null, 10);
+                        Assert.Single(guion.Mensajes);
+                        Assert.StartsWith(servidor ? "Servidor PC a PC: " : "PC a PC: ", guion.Mensajes[0]);
+                    }
+                    Assert.Equal("Sin conexión PC a PC", Campo<Label>(principal, "estado").Text);
+                }
+                ocupado.Stop();
+            });
+        }
+
+        [Fact]
         public void ConexionRechazaPuertosFueraDeRango()
         {
             Ejecuta(() =>
