@@ -302,8 +302,7 @@ namespace Dragon {
 				esperaConexionesEntrantes.Start();
 			}
 			catch (SocketException se) {
-				object[] p = { se.Message, "Servidor PC a PC" };
-				principal.Invoke(deleerror, p);
+				MessageBox.Show(se.Message, "Servidor PC a PC", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				CierraPCaPC();
 				return;
 			}

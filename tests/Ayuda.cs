@@ -31,6 +31,8 @@ namespace Dragon.Tests
             if (Directory.Exists(Carpeta)) Directory.Delete(Carpeta, true);
             Directory.CreateDirectory(Carpeta);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Carpeta);
+            // Without a sound card, Mono's player spins on each system sound; this device discards it.
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sin-sonido.conf"));
             Exception error = null;
             Thread hilo = new Thread(() =>
             {

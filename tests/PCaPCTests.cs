@@ -21,6 +21,7 @@ namespace Dragon.Tests
         /// </summary>
         static void SoloBucleLocal()
         {
+            new Control().Dispose();    // opens the X display while still in the machine's network namespace
             Assert.Equal(0, unshare(0x40000000));   // CLONE_NEWNET
             Process ip = Process.Start(new ProcessStartInfo("ip", "link set lo up") { UseShellExecute = false });
             ip.WaitForExit();
