@@ -242,7 +242,7 @@ namespace Dragon
         /* Muestra Form3 con los valores actuales; modo 0 pide los datos para enviar un correo */
         private void DatosCorreo(int modo)
         {
-            Form3 datos = new Form3 { principal = this, modo = modo, s1 = salvartrasemail, s2 = mi_email, s3 = mi_servidor, s4 = mi_ssl, s5 = mi_puerto, s6 = mi_usuario, s7 = mi_clave };
+            Form3 datos = new Form3 { principal = this, modo = modo, vsalvartrasemail = salvartrasemail, vemail = mi_email, vservidor = mi_servidor, vssl = mi_ssl, vpuerto = mi_puerto, vusuario = mi_usuario, vclave = mi_clave };
             Dialogo(datos);
         }
 
@@ -809,24 +809,24 @@ namespace Dragon
 
     /// <summary>
     /// Collects mail account settings and, in preferences mode, the favourite folder. Callers fill
-    /// s1 to s7, modo and principal before it loads; the values come back through principal only on
-    /// success.
+    /// the v fields, modo and principal before it loads; the values come back through principal only
+    /// on success.
     /// </summary>
     public class Form3 : Form
     {
         public Form1 principal;
 
         private bool cancelado;
-        public bool s1 = false;
-        public string s2 = String.Empty;
-        public string s3 = String.Empty;
-        public bool s4 = false;
+        public bool vsalvartrasemail = false;
+        public string vemail = String.Empty;
+        public string vservidor = String.Empty;
+        public bool vssl = false;
         /// <summary>
         /// Starts at -1 so an unset port shows as "-1" in the box until the caller supplies one.
         /// </summary>
-        public int s5 = -1;
-        public string s6 = String.Empty;
-        public string s7 = String.Empty;
+        public int vpuerto = -1;
+        public string vusuario = String.Empty;
+        public string vclave = String.Empty;
 
         public int modo;
 
@@ -879,13 +879,13 @@ namespace Dragon
                 salvartrasemail.Visible = false;
             }
 
-            salvartrasemail.Checked = s1;
-            email.Text = s2;
-            servidor.Text = s3;
-            ssl.Checked = s4;
-            puerto.Text = s5.ToString();
-            usuario.Text = s6;
-            clave.Text = s7;
+            salvartrasemail.Checked = vsalvartrasemail;
+            email.Text = vemail;
+            servidor.Text = vservidor;
+            ssl.Checked = vssl;
+            puerto.Text = vpuerto.ToString();
+            usuario.Text = vusuario;
+            clave.Text = vclave;
             favoritos.Text = principal.senda_favorita;
 
             // The show-password box can only be used when the dialog opens with an empty password.
@@ -898,7 +898,7 @@ namespace Dragon
             Show();
             // When every other field is already filled, focus goes straight to the password box,
             // as it is the only field left to type.
-            if (s2.Length > 0 && s3.Length > 0 && puerto.Text.Length > 0 && s6.Length > 0)
+            if (vemail.Length > 0 && vservidor.Length > 0 && puerto.Text.Length > 0 && vusuario.Length > 0)
             {
                 if(clave.Text.Length == 0)
                     clave.Focus();
@@ -912,32 +912,32 @@ namespace Dragon
 
         /// <summary>
         /// Each failed check shows a message and returns with the dialog still open. Earlier fields
-        /// may already have been copied into s1 to s7 by then, but nothing reaches the main form
+        /// may already have been copied into the v fields by then, but nothing reaches the main form
         /// until every check passes.
         /// </summary>
         private void Ok_Click(object sender, EventArgs e)
         {
             try
             {
-                s1 = salvartrasemail.Checked;
-                s2 = email.Text.Trim();
-                if (s2.Length == 0)
+                vsalvartrasemail = salvartrasemail.Checked;
+                vemail = email.Text.Trim();
+                if (vemail.Length == 0)
                 {
                     MessageBox.Show("El correo no puede estar vacío", "Datos incorrectos", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }
-                if (!Form1.EmailCorrecto(s2, "Dirección de correo"))
+                if (!Form1.EmailCorrecto(vemail, "Dirección de correo"))
                 {
                     return;
                 }
-                s3 = servidor.Text.Trim();
-                if (s3.Length == 0)
+                vservidor = servidor.Text.Trim();
+                if (vservidor.Length == 0)
                 {
                     MessageBox.Show("El servidor no puede estar vacío", "Datos incorrectos", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }
 
-                s4 = ssl.Checked;
+                vssl = ssl.Checked;
                 if (puerto.Text.Length == 0)
                 {
                     MessageBox.Show("El puerto no puede estar vacío", "Datos incorrectos", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -948,7 +948,7 @@ namespace Dragon
                 // are accepted.
                 try
                 {
-                    s5 = Convert.ToInt32(puerto.Text.Trim());
+                    vpuerto = Convert.ToInt32(puerto.Text.Trim());
                 }
                 catch (Exception ex)
                 {
@@ -956,11 +956,11 @@ namespace Dragon
                     return;
                 }
 
-                s6 = email.Text.Trim();
-                s7 = clave.Text.Trim();
+                vusuario = email.Text.Trim();
+                vclave = clave.Text.Trim();
                 // A password is required only in mail-sending mode; in preferences mode it may be
                 // left empty.
-                if (modo == 0 && s7.Length == 0)
+                if (modo == 0 && vclave.Length == 0)
                 {
                     MessageBox.Show("La clave no puede estar vacía", "Datos incorrectos", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
@@ -972,13 +972,13 @@ namespace Dragon
                 return;
             }
 
-            principal.salvartrasemail = s1;
-            principal.mi_email = s2;
-            principal.mi_servidor = s3;
-            principal.mi_ssl = s4;
-            principal.mi_puerto = s5;
-            principal.mi_usuario = s6;
-            principal.mi_clave = s7;
+            principal.salvartrasemail = vsalvartrasemail;
+            principal.mi_email = vemail;
+            principal.mi_servidor = vservidor;
+            principal.mi_ssl = vssl;
+            principal.mi_puerto = vpuerto;
+            principal.mi_usuario = vusuario;
+            principal.mi_clave = vclave;
             principal.senda_favorita = favoritos.Text;
 
             // Whether the password is written to the saved configuration depends on the "save
