@@ -350,7 +350,7 @@ namespace Dragon
         /* ========================================= */
         private void DibujaMesa(Graphics g)
         {
-            int i, j, x, y, p;
+            int i, j, x, p;
             int posy = dim_tab;
             int c = 0;
 
@@ -501,7 +501,7 @@ namespace Dragon
         /* Comprobación y codificación de la posición */
         private bool CoherenciaPosicion(bool extensa)
         {
-            int i, j, pp;
+            int i, j;
             int numpz;
             int numblancas, numnegras;
             int nj, ca;

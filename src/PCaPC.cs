@@ -347,8 +347,6 @@ namespace Dragon {
 						if (flujoConexionServidor != null) {
 							flujoConexionServidor.Dispose();
 						}
-						// The remote end point is read here but not used.
-						IPEndPoint infoRemota = (IPEndPoint)conexionEntrante.RemoteEndPoint;
 						flujoConexionServidor = new NetworkStream(conexionEntrante, true);
 						finHiloServidor = false;
 						// ya se ha conectado

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.IO.Ports;
 using System.Drawing;
 using System.Net;
 using System.Net.Sockets;
