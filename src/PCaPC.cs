@@ -671,7 +671,7 @@ namespace Dragon {
 			if (pollPCaPC != null) {
 				// Waits up to one poll period plus 500 ms so that a thread sleeping its 4 s can
 				// still finish.
-				pollPCaPC.Join(FRECENVPOLL + 500);
+				pollPCaPC.Join(FRECENVPOLL + FRECESPPOLL);
 				pollPCaPC = null;
 			}
 		}
@@ -768,8 +768,8 @@ namespace Dragon {
 			salirping = true;
 			esperaping = false;
 			if (pingPCaPC != null) {
-				// The join timeout uses the value of CODTPO, 400, in milliseconds.
-				pingPCaPC.Join(CODTPO);
+				// Waits up to two ping wait steps, 400 ms.
+				pingPCaPC.Join(FRECESPPING * 2);
 				pingPCaPC = null;
 			}
 		}
@@ -912,7 +912,7 @@ namespace Dragon {
 						parcialmensaje = linea.Substring(posIniTransAnt, posIniTransCorr - L_FIN - posIniTransAnt);
 						InterpretaRec(parcialmensaje);
 						posIniTransAnt = posIniTransCorr;
-						posIniTransCorr += 4;		// nos saltamos el inicio de transmisión
+						posIniTransCorr += L_INI;		// nos saltamos el inicio de transmisión
 					}
 					else {
 						posIniTransCorr++;
