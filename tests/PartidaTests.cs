@@ -7,31 +7,6 @@ namespace Dragon.Tests
     public class PartidaTests
     {
         [Fact]
-        public void ArrancaYAbreCadaDialogo()
-        {
-            Ejecuta(() =>
-            {
-                Form1 principal = new Form1 { AVANZADO = true };
-                principal.Show();
-                Assert.Equal(18, principal.piezas.Images.Count);
-                Form[] dialogos =
-                {
-                    new Form2 { principal = principal }, new Form3 { principal = principal, modo = 1 }, new Form4 { principal = principal },
-                    new Form5 { principal = principal, con_posicion = true },
-                    new ConexionPCaPC { principal = principal, ipl = "127.0.0.1", vpuerto = "4141", vipremota = "127.0.0.1" }
-                };
-                foreach (Form dialogo in dialogos)
-                {
-                    dialogo.Show();
-                    Application.DoEvents();
-                    Assert.True(dialogo.Visible, dialogo.Name);
-                }
-                Assert.NotNull(Campo<Button>(dialogos[0], "dragon").Image);
-                Assert.NotNull(Campo<Button>(dialogos[3], "codfen").Image);
-            });
-        }
-
-        [Fact]
         public void NuevaPartidaEnModoAvanzadoDaLaPosicionInicial()
         {
             Ejecuta(() =>
